@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Linq;
 
 namespace PrilaTro
 {
@@ -77,25 +76,25 @@ namespace PrilaTro
         }
 
         /// <summary>
-        /// A JPEG of the picture no larger than sizeInKs * 1000 bytes: the quality is lowered
-        /// first, then the picture is made smaller.
+        /// The picture made smaller until its JPEG is no larger than sizeInKs * 1000 bytes, as its
+        /// caller saves it.
         /// </summary>
         public static Image ReduceJpegSize(Image image, int sizeInKs)
         {
-            ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageEncoders().First(codec => codec.FormatID == ImageFormat.Jpeg.Guid);
             Image picture = image;
-            while (true)
+            while (JpegSize(picture) > sizeInKs * 1000L && (picture.Width > 1 || picture.Height > 1))
             {
-                for (long quality = 90; quality >= 10; quality -= 10)
-                {
-                    MemoryStream ms = new MemoryStream();
-                    EncoderParameters parameters = new EncoderParameters(1);
-                    parameters.Param[0] = new EncoderParameter(Encoder.Quality, quality);
-                    picture.Save(ms, jpegCodec, parameters);
-                    if (ms.Length <= sizeInKs * 1000L)
-                        return Image.FromStream(ms);
-                }
-                picture = ResizeBitmapPixels(picture, new Size(Math.Max(1, picture.Width * 3 / 4), Math.Max(1, picture.Height * 3 / 4)));
+                picture = ResizeBitmapPixels(picture, new Size(Math.Max(1, picture.Width * 9 / 10), Math.Max(1, picture.Height * 9 / 10)));
+            }
+            return picture;
+        }
+
+        private static long JpegSize(Image image)
+        {
+            using (MemoryStream ms = new MemoryStream())
+            {
+                image.Save(ms, ImageFormat.Jpeg);
+                return ms.Length;
             }
         }
     }
