@@ -34,7 +34,7 @@ namespace HttpServer
     /// A command that prints its "text" parameter. Called with empty text it waits for the text
     /// that buffertext collects.
     /// </summary>
-    public abstract class TextCommand : HttpCommand
+    internal abstract class TextCommand : HttpCommand
     {
         public bool WaitingForText = false;
 
@@ -71,19 +71,16 @@ namespace HttpServer
 
         public override void Execute(NameValueCollection parameters, HttpListenerContext context)
         {
-            lock (chunks)
+            if (string.Equals(parameters["clear"], "true", StringComparison.OrdinalIgnoreCase))
             {
-                if (string.Equals(parameters["clear"], "true", StringComparison.OrdinalIgnoreCase))
-                {
-                    chunks.Clear();
-                    totalChunks = 0;
-                }
+                chunks.Clear();
+                totalChunks = 0;
+            }
 
-                if (parameters["req"] != null)
-                {
-                    totalChunks = int.Parse(parameters["totalreqs"]);
-                    chunks[int.Parse(parameters["req"])] = parameters["text"] ?? string.Empty;
-                }
+            if (parameters["req"] != null)
+            {
+                totalChunks = int.Parse(parameters["totalreqs"]);
+                chunks[int.Parse(parameters["req"])] = parameters["text"] ?? string.Empty;
             }
         }
 
@@ -92,16 +89,13 @@ namespace HttpServer
         /// </summary>
         internal string TakeText()
         {
-            lock (chunks)
-            {
-                if (totalChunks == 0 || chunks.Count < totalChunks)
-                    return null;
+            if (totalChunks == 0 || chunks.Count < totalChunks)
+                return null;
 
-                string text = string.Concat(chunks.Values);
-                chunks.Clear();
-                totalChunks = 0;
-                return text;
-            }
+            string text = string.Concat(chunks.Values);
+            chunks.Clear();
+            totalChunks = 0;
+            return text;
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -124,16 +125,11 @@ namespace HttpServer
         /// </summary>
         private void DeliverBufferedText()
         {
-            foreach (HttpCommand buffer in commands.Values)
+            foreach (BufferTextCommand buffer in commands.Values.OfType<BufferTextCommand>())
             {
-                if (!(buffer is BufferTextCommand))
-                    continue;
-                foreach (HttpCommand command in commands.Values)
+                foreach (TextCommand waiting in commands.Values.OfType<TextCommand>().Where(command => command.WaitingForText).ToList())
                 {
-                    TextCommand waiting = command as TextCommand;
-                    if (waiting == null || !waiting.WaitingForText)
-                        continue;
-                    string text = ((BufferTextCommand)buffer).TakeText();
+                    string text = buffer.TakeText();
                     if (text == null)
                         break;
                     waiting.SetText(text);
