@@ -91,8 +91,8 @@ namespace PrilaTro.Tests
 
             LateReportPrinter.Reset_LP2844();
             Assert.False(PrintPass("NoSuchPrinter", "Y"));
-            Assert.Contains(ProgramFixture.StatusLines(), line => line.Contains(Properties.Resources.strErrorInitializingPrinter + "- Message: Error loading Fonts in printer NoSuchPrinter"));
-            Assert.EndsWith("Error printing pass for student 12345678", ProgramFixture.StatusLines().Last());
+            // no form and no print once the fonts could not be sent
+            Assert.EndsWith(Properties.Resources.strErrorInitializingPrinter + "- Message: Error loading Fonts in printer NoSuchPrinter", ProgramFixture.StatusLines().Last());
         }
 
         [Fact]

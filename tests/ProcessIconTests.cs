@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -21,6 +22,16 @@ namespace PrilaTro.Tests
         static ToolStripItem ReprintItem()
         {
             return MenuItems().Cast<ToolStripItem>().Single(item => (string)item.Tag == "Reprint");
+        }
+
+        static bool ReprintEnabled()
+        {
+            return ProgramFixture.OnTray(() => ReprintItem().Enabled);
+        }
+
+        static void Click(string text)
+        {
+            ProgramFixture.OnTray(() => { MenuItems().Cast<ToolStripItem>().Single(item => item.Text == text).PerformClick(); return 0; });
         }
 
         [Fact]
@@ -78,11 +89,11 @@ namespace PrilaTro.Tests
             Assert.Equal(ProcessIcon.ReprintListCount, lines.Length);
             Assert.EndsWith("Printing job 7", lines[0]);
             Assert.Equal("p50", ProcessIcon.FindReprintLastCommand().parameter);
-            Assert.True(ReprintItem().Enabled);
+            Assert.True(ReprintEnabled());
 
             ProcessIcon.ClearPrintStatus();
             Assert.Empty(ProgramFixture.StatusLines());
-            Assert.False(ReprintItem().Enabled);
+            Assert.False(ReprintEnabled());
         }
 
         [Fact]
@@ -90,10 +101,14 @@ namespace PrilaTro.Tests
         {
             ProcessIcon.ClearPrintStatus();
             ProgramFixture.ClearSpool();
+            // a print on the HTTP thread changes the menu on the tray's UI thread
+            var changedOn = new System.Collections.Generic.List<Thread>();
+            ProgramFixture.OnTray(() => { ReprintItem().EnabledChanged += (sender, e) => changedOn.Add(Thread.CurrentThread); return 0; });
             Assert.Equal(200, (int)ProgramFixture.Get("printpass?text=" + Uri.EscapeDataString(ProgramFixture.PassText("55501", 1))).StatusCode);
-            Assert.True(ReprintItem().Enabled);
+            Assert.True(ReprintEnabled());
+            Assert.Equal(new[] { ProgramFixture.TrayThread }, changedOn);
 
-            ReprintItem().PerformClick();
+            Click("Reprint");
 
             Assert.Equal(2, ProgramFixture.Documents(ProgramFixture.PassPrinter).Count(d => d == "Pass - Student ID 55501"));
             Assert.EndsWith("Reprinting Pass for Student 55501 on printer: PassPrinter", ProgramFixture.StatusLines().Last());
@@ -101,13 +116,13 @@ namespace PrilaTro.Tests
             // the fonts go to an LP2844 once, and again after "Reset Printer Fonts"
             ProgramFixture.Post("printtempbadge", new System.Collections.Generic.Dictionary<string, string> { { "text", PrintingTests.BadgeText("55502") } });
             ProgramFixture.ClearSpool();
-            ReprintItem().PerformClick();
+            Click("Reprint");
             Assert.DoesNotContain(ProgramFixture.Documents(ProgramFixture.BadgePrinter), d => d.StartsWith("<< Font Init"));
-            MenuItems().Cast<ToolStripItem>().Single(item => item.Text == "Reset Printer Fonts").PerformClick();
-            ReprintItem().PerformClick();
+            Click("Reset Printer Fonts");
+            Click("Reprint");
             Assert.Equal(6, ProgramFixture.Documents(ProgramFixture.BadgePrinter).Count(d => d.StartsWith("<< Font Init")));
 
-            MenuItems().Cast<ToolStripItem>().Single(item => item.Text == "Calibrate Printer").PerformClick();
+            Click("Calibrate Printer");
             Assert.Equal("~S,SENSOR\r\n", ProgramFixture.Document(ProgramFixture.PassPrinter, "<< PT1000 Command >>"));
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -24,6 +25,10 @@ namespace PrilaTro.Tests
         public static readonly string SpoolDir = Environment.GetEnvironmentVariable("WINSPOOL_DIR");
 
         internal ProcessIcon Icon;
+        /// <summary>
+        /// The tray's UI thread, which runs the message loop as Program's main thread does.
+        /// </summary>
+        public static Thread TrayThread;
 
         public ProgramFixture()
         {
@@ -44,13 +49,33 @@ namespace PrilaTro.Tests
             foreach (string font in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Fonts")))
                 File.Copy(font, Path.Combine(fonts, Path.GetFileName(font)), true);
 
-            Icon = new ProcessIcon();
-            Icon.Display();
+            ManualResetEvent shown = new ManualResetEvent(false);
+            TrayThread = new Thread(() =>
+            {
+                Icon = new ProcessIcon();
+                Icon.Display();
+                shown.Set();
+                Application.Run();
+                Icon.Dispose();
+            });
+            TrayThread.SetApartmentState(ApartmentState.STA);
+            TrayThread.Start();
+            shown.WaitOne();
         }
 
         public void Dispose()
         {
-            Icon.Dispose();
+            OnTray(() => { Application.ExitThread(); return 0; });
+            TrayThread.Join();
+        }
+
+        /// <summary>
+        /// Runs on the tray's UI thread, after what was handed to that thread before.
+        /// </summary>
+        public static T OnTray<T>(Func<T> action)
+        {
+            NotifyIcon ni = (NotifyIcon)typeof(ProcessIcon).GetField("ni", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return (T)ni.ContextMenuStrip.Invoke(action);
         }
 
         /// <summary>

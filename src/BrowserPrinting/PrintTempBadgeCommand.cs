@@ -21,6 +21,7 @@ namespace BrowserPrinting
 
         public override void Print(string parameter, bool isPrinting) 
         {
+            Image image = null;
             try
             {
                 // The parameter arrives URL-escaped JSON; the escaped original is what gets stored
@@ -39,7 +40,7 @@ namespace BrowserPrinting
                 DateTime printDate = json_post_data["PrintDate"];
                 DateTime expiryDate = json_post_data["expiryDate"];
                 string picture = Convert.ToString(json_post_data["picture"]);
-                Image image = PrilaTro.Utils.Base64ToImage(picture);
+                image = PrilaTro.Utils.Base64ToImage(picture);
 
                 bool isSuccess = false;
 
@@ -67,6 +68,12 @@ namespace BrowserPrinting
             {
                 // Rethrowing this way resets the exception's stack trace to this line.
                 throw e;
+            }
+            finally
+            {
+                // The picture is released after the print, and after a failure too.
+                if (image != null)
+                    image.Dispose();
             }
 
         }

@@ -84,7 +84,11 @@ namespace PrilaTro
             Image picture = image;
             while (JpegSize(picture) > sizeInKs * 1000L && (picture.Width > 1 || picture.Height > 1))
             {
-                picture = ResizeBitmapPixels(picture, new Size(Math.Max(1, picture.Width * 9 / 10), Math.Max(1, picture.Height * 9 / 10)));
+                Image smaller = ResizeBitmapPixels(picture, new Size(Math.Max(1, picture.Width * 9 / 10), Math.Max(1, picture.Height * 9 / 10)));
+                // each step's picture is released once the next one is made; the caller's stays
+                if (picture != image)
+                    picture.Dispose();
+                picture = smaller;
             }
             return picture;
         }

@@ -126,13 +126,16 @@ namespace PrilaTro
                 if ( printer.LoadFonts_LP2844_Printer() )
                 {
                     // Prepare only runs when the font load succeeds. If the load fails, the status
-                    // is reported there and printing still goes on against whatever form is
-                    // already stored in the printer.
+                    // is reported there and nothing is printed.
                     if ( !printer.Prepare_LP2844_PassReport() )
                     {
                         ProcessIcon.AddPrintStatus( Properties.Resources.strErrorLateReportTemplate );
                         return false;
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
             else
@@ -227,6 +230,10 @@ namespace PrilaTro
                         ProcessIcon.AddPrintStatus( Properties.Resources.strErrorTempBadgeReportTemplate );
                         return false;
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
             else
@@ -383,6 +390,7 @@ namespace PrilaTro
             int xPos = (int)( ( pt1000_width - g.MeasureString( inText, textFont ).Width * PT1000_DPI / g.DpiX ) / 2f - 20f );
 
             g.Dispose();
+            textFont.Dispose();
 
             if ( xPos < 0 )
                 return 0;
@@ -484,6 +492,8 @@ namespace PrilaTro
                 remainder = remainder.Substring( testString.Length ).TrimStart( breakChars );
             }
 
+            g.Dispose();
+            textFont.Dispose();
             return (string[])lines.ToArray( typeof( string ) );
         }
 
@@ -593,6 +603,8 @@ namespace PrilaTro
                         img_data[y * blockWidth + xx] |= (byte)( 128 >> xi );
                 }
             }
+            resizedPhoto.Dispose();
+            ditheringPhoto.Dispose();
 
             //
             // send to printer
@@ -1414,6 +1426,8 @@ namespace PrilaTro
                 remainder = remainder.Substring( testString.Length ).TrimStart( breakChars );
             }
 
+            g.Dispose();
+            textFont.Dispose();
             return (string[])lines.ToArray( typeof( string ) );
         }
 
@@ -1461,6 +1475,8 @@ namespace PrilaTro
                         img_data[y * blockWidth + xx] |= (byte)( 128 >> xi );
                 }
             }
+            resizedPhoto.Dispose();
+            ditheringPhoto.Dispose();
 
             //
             // send to printer
@@ -1477,6 +1493,7 @@ namespace PrilaTro
             Font textFont = new Font( fontName, fontSize, fontStyle, GraphicsUnit.Pixel );
             int xPos = (int)( ( pt1000_width - g.MeasureString( inText, textFont ).Width * PT1000_DPI / g.DpiX ) / 2f + offset );
             g.Dispose();
+            textFont.Dispose();
             if ( xPos < 0 )
                 return 0;
 
@@ -1745,6 +1762,14 @@ namespace PrilaTro
             // encodes the masked ID.
             PrintBarcode( e.PageSettings.PrinterSettings.PrinterName, e.Graphics, rb, yp, barcodeHeight, pd_StudentID, false, true );
             yp += barcodeHeight + fontMSDataS.Height;
+
+            fontMSLabels.Dispose();
+            fontMSLabelsSmall.Dispose();
+            fontMSData.Dispose();
+            fontMSDataS.Dispose();
+            fontMerit14.Dispose();
+            pen.Dispose();
+            sf.Dispose();
 
             e.HasMorePages = false;
         }

@@ -98,6 +98,9 @@ namespace PrilaTro
 
             // Attach a context menu.
             ni.ContextMenuStrip = new ContextMenus().Create();
+            // The menu's window is made here, on the UI thread, so that a print on an HTTP thread
+            // can hand the menu's update to this thread.
+            IntPtr menuHandle = ni.ContextMenuStrip.Handle;
 
             // Subscribed here rather than in the constructor because the handler reads
             // ni.ContextMenuStrip, which is assigned above.
@@ -107,6 +110,13 @@ namespace PrilaTro
         //Reprint Options - disable the menu if needed
         void ProcessIcon_EventPrintReceived()
         {
+            // Raised on the HTTP thread too; the menu is only read and changed on the UI thread.
+            if (ni.ContextMenuStrip.InvokeRequired)
+            {
+                ni.ContextMenuStrip.BeginInvoke(new DelegateNoArgument(ProcessIcon_EventPrintReceived));
+                return;
+            }
+
             // Only the first item tagged "Reprint" is updated; it is enabled only while some job
             // in the list still carries reprint data.
             foreach (ToolStripItem item in ni.ContextMenuStrip.Items)
@@ -173,6 +183,7 @@ namespace PrilaTro
                     isPrintDispatchStatusLoaded = true;
                     FormPrintDispatchStatus _state = new FormPrintDispatchStatus();
                     _state.ShowDialog();
+                    _state.Dispose();
                     isPrintDispatchStatusLoaded = false;
                 }
             }
@@ -205,9 +216,7 @@ namespace PrilaTro
                 if (lastWriteTime.Date < DateTime.Today)
                 {
                     string newHistoryFileName = "PrintDispatcher." + lastWriteTime.ToString("yyyyMMdd") + ".log";
-                    // This check takes a bare file name, so it resolves against the working
-                    // directory, not logDirectory.
-                    if (!File.Exists(newHistoryFileName))
+                    if (!File.Exists(Path.Combine(logDirectory, newHistoryFileName)))
                     {
                         File.Move(logFileName, Path.Combine(logDirectory, newHistoryFileName));
                     }

@@ -42,7 +42,8 @@ namespace PrilaTro
         /// </summary>
         public static string resizePictureResolution(string base64Picture, int sizeInKs)
         {
-            Image resizedPicture = Base64ToImage(base64Picture);
+            Image decodedPicture = Base64ToImage(base64Picture);
+            Image resizedPicture = decodedPicture;
 
             long sizeInBytes = 0;
             using (MemoryStream ms = new MemoryStream())
@@ -59,7 +60,11 @@ namespace PrilaTro
                 resizedPicture = BitmapFilters.ReduceJpegSize(resizedPicture, sizeInKs);
             }
 
-            return ImageToBase64(resizedPicture, ImageFormat.Jpeg);
+            string base64Result = ImageToBase64(resizedPicture, ImageFormat.Jpeg);
+            // The reduced picture, when there is one, and the decoded one are both released.
+            resizedPicture.Dispose();
+            decodedPicture.Dispose();
+            return base64Result;
         }
 
         /// <summary>
@@ -72,7 +77,7 @@ namespace PrilaTro
             MemoryStream ms = new MemoryStream(byteArrayPicture);
             System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
 
-            System.Drawing.Image FullsizeImage = System.Drawing.Image.FromStream(ms);
+            System.Drawing.Image FullsizeImage = img;
             // The two 180-degree turns cancel out and leave the pixels as they were.
             FullsizeImage.RotateFlip(RotateFlipType.Rotate180FlipNone);
             FullsizeImage.RotateFlip(RotateFlipType.Rotate180FlipNone);
@@ -101,7 +106,9 @@ namespace PrilaTro
             // Clear handle to original file so that we can overwrite it if necessary
             FullsizeImage.Dispose();
 
-            return ImageToBase64(resizedImage, ImageFormat.Jpeg);
+            string base64Result = ImageToBase64(resizedImage, ImageFormat.Jpeg);
+            resizedImage.Dispose();
+            return base64Result;
         }
 
         /// <summary>
