@@ -13,7 +13,7 @@ namespace PrilaTro.Tests
     {
         static ToolStripItemCollection MenuItems()
         {
-            NotifyIcon ni = (NotifyIcon)typeof(ProcessIcon).GetField("ni", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            NotifyIcon ni = ProgramFixture.TrayIcon();
             Assert.True(ni.Visible);
             Assert.NotNull(ni.Icon);
             return ni.ContextMenuStrip.Items;
@@ -31,7 +31,7 @@ namespace PrilaTro.Tests
 
         static void Click(string text)
         {
-            ProgramFixture.OnTray(() => { MenuItems().Cast<ToolStripItem>().Single(item => item.Text == text).PerformClick(); return 0; });
+            ProgramFixture.OnTray(() => { MenuItems().Cast<ToolStripItem>().Single(item => item.Text == text).PerformClick(); });
         }
 
         [Fact]
@@ -103,7 +103,7 @@ namespace PrilaTro.Tests
             ProgramFixture.ClearSpool();
             // a print on the HTTP thread changes the menu on the tray's UI thread
             var changedOn = new System.Collections.Generic.List<Thread>();
-            ProgramFixture.OnTray(() => { ReprintItem().EnabledChanged += (sender, e) => changedOn.Add(Thread.CurrentThread); return 0; });
+            ProgramFixture.OnTray(() => { ReprintItem().EnabledChanged += (sender, e) => changedOn.Add(Thread.CurrentThread); });
             Assert.Equal(200, (int)ProgramFixture.Get("printpass?text=" + Uri.EscapeDataString(ProgramFixture.PassText("55501", 1))).StatusCode);
             Assert.True(ReprintEnabled());
             Assert.Equal(new[] { ProgramFixture.TrayThread }, changedOn);

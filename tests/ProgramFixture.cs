@@ -65,7 +65,7 @@ namespace PrilaTro.Tests
 
         public void Dispose()
         {
-            OnTray(() => { Application.ExitThread(); return 0; });
+            OnTray(Application.ExitThread);
             TrayThread.Join();
         }
 
@@ -74,8 +74,17 @@ namespace PrilaTro.Tests
         /// </summary>
         public static T OnTray<T>(Func<T> action)
         {
-            NotifyIcon ni = (NotifyIcon)typeof(ProcessIcon).GetField("ni", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            return (T)ni.ContextMenuStrip.Invoke(action);
+            return (T)TrayIcon().ContextMenuStrip.Invoke(action);
+        }
+
+        public static void OnTray(MethodInvoker action)
+        {
+            TrayIcon().ContextMenuStrip.Invoke(action);
+        }
+
+        public static NotifyIcon TrayIcon()
+        {
+            return (NotifyIcon)typeof(ProcessIcon).GetField("ni", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
         /// <summary>
