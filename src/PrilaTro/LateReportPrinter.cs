@@ -382,12 +382,12 @@ namespace PrilaTro
             Graphics g = Graphics.FromHwnd( System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle );
             Font textFont = new Font( fontName, fontSize, fontStyle, GraphicsUnit.Pixel );
 
-            int pt1000_width = 812;
+            int lp2844_width = 812;
             
             // Scales the screen-measured width to the 203 dpi printer and centres it in 812 dots,
             // with a 20-dot nudge to the left. Example: text 100 px wide on a 96 dpi screen is
             // about 211 dots, giving (812-211)/2-20 = 280. Negative results are clamped to 0.
-            int xPos = (int)( ( pt1000_width - g.MeasureString( inText, textFont ).Width * PT1000_DPI / g.DpiX ) / 2f - 20f );
+            int xPos = (int)( ( lp2844_width - g.MeasureString( inText, textFont ).Width * PT1000_DPI / g.DpiX ) / 2f - 20f );
 
             g.Dispose();
             textFont.Dispose();
@@ -620,7 +620,7 @@ namespace PrilaTro
         {
             int xPos = 40;
             const int DELTA_X_DATA = 140;           
-            const int X_START = 30;
+            const int DELTA_Y = 30;
 
             //
             // Start composing the code from the 1st line
@@ -665,7 +665,7 @@ namespace PrilaTro
             
             //
             // last/first name
-            yPos += X_START;
+            yPos += DELTA_Y;
             code.Append( Get_LP2844_ADataCommand( xPos, yPos, DELTA_X_DATA,
                 Properties.Resources.strPassLastName, 2 ) );
 
@@ -674,7 +674,7 @@ namespace PrilaTro
 
             //
             // entry time/date
-            yPos += X_START + 5;
+            yPos += DELTA_Y + 5;
             code.Append( Get_LP2844_ADataCommand( xPos, yPos, DELTA_X_DATA,
                 Properties.Resources.strPassEntryTime, 4 ) );
 
@@ -683,24 +683,24 @@ namespace PrilaTro
 
             //
             // during
-            yPos += X_START;
+            yPos += DELTA_Y;
             code.Append( Get_LP2844_ADataCommand( xPos, yPos, DELTA_X_DATA,
                 Properties.Resources.strPassDuring, 6 ) );
 
             // 
             // action type/date
-            yPos += X_START;
+            yPos += DELTA_Y;
             code.Append( Get_LP2844_ACommand( xPos, yPos, "c", 
                 Properties.Resources.strPassActionType ) );
             code.Append( Get_LP2844_ACommand( xPos + DELTA_X_DATA, yPos, "e", 7 ) );
 
-            yPos += X_START;
+            yPos += DELTA_Y;
             code.Append( Get_LP2844_ADataCommand( xPos, yPos, DELTA_X_DATA,
                 Properties.Resources.strPassActionDate, 8 ) );
 
             // 
             // account for detention/note under this value
-            yPos += X_START + 10;
+            yPos += DELTA_Y + 10;
             // Stored for Print_LP2844_Pass; the detention and note lines start at this Y. Example:
             // 85+30+35+30+30+30+40 = 280.
             YPosMessages = yPos;
@@ -718,7 +718,7 @@ namespace PrilaTro
         {
             int xPos = 40;
             const int DELTA_X_DATA = 140;
-            const int X_START = 35;
+            const int DELTA_Y = 35;
 
             //
             // Start composing the code from the 1st line
@@ -753,31 +753,31 @@ namespace PrilaTro
 
             //
             // last name
-            yPos += X_START;            
+            yPos += DELTA_Y;            
             code.Append( Get_LP2844_ADataCommand( xPos, yPos, DELTA_X_DATA,
                 Properties.Resources.strPassLastName, 1 ) );
 
             // 
             // first name
-            yPos += X_START;
+            yPos += DELTA_Y;
             code.Append( Get_LP2844_ADataCommand( xPos, yPos, DELTA_X_DATA,
                 Properties.Resources.strPassFirstName, 2 ) );
 
             //
             // print time
-            yPos += X_START;
+            yPos += DELTA_Y;
             code.Append( Get_LP2844_ADataCommand( xPos, yPos, DELTA_X_DATA,
                 Properties.Resources.strPassIssueTime, 3 ) );
 
             //
             // print date
-            yPos += X_START;
+            yPos += DELTA_Y;
             code.Append( Get_LP2844_ADataCommand( xPos, yPos, DELTA_X_DATA,
                 Properties.Resources.strPassIssueDate, 4 ) );
 
             //
             // exp date
-            yPos += X_START;
+            yPos += DELTA_Y;
             code.Append( Get_LP2844_ADataCommand( xPos, yPos, "b", DELTA_X_DATA,
                 Properties.Resources.strPassExpires, 5 ) );
 
@@ -799,7 +799,7 @@ namespace PrilaTro
         {
             int xPos;
 
-            const int X_START = 30;
+            const int DELTA_Y = 30;
 
             //
             // Start composing the code from the 1st line
@@ -839,7 +839,7 @@ namespace PrilaTro
                 code.Append( Get_LP2844_ACommand( xPos, yPos, "f", detentionLines[0] ) );
             }
 
-            yPos += ( X_START - 10 );
+            yPos += ( DELTA_Y - 10 );
 
             if ( ( detentionLines.Length > 1 ) && ( detentionLines[1] != null ) && ( detentionLines[1].Length > 0 ) )
             {
@@ -847,35 +847,35 @@ namespace PrilaTro
                 code.Append( Get_LP2844_ACommand( xPos, yPos, "f", detentionLines[1] ) );
             }
 
-            yPos += X_START;
+            yPos += DELTA_Y;
             if ( ( noteLines.Length > 0 ) && ( noteLines[0] != null ) && ( noteLines[0].Length > 0 ) )
             {
                 xPos = Calc_LP2844_CenterOffset( noteLines[0], BASE_FONT, 8, FontStyle.Regular );
                 code.Append( Get_LP2844_ACommand( xPos, yPos, "f", noteLines[0] ) );
             }
 
-            yPos += ( X_START - 10 );
+            yPos += ( DELTA_Y - 10 );
             if ( ( noteLines.Length > 1 ) && ( noteLines[1] != null ) && ( noteLines[1].Length > 0 ) )
             {
                 xPos = Calc_LP2844_CenterOffset( noteLines[1], BASE_FONT, 8, FontStyle.Regular );
                 code.Append( Get_LP2844_ACommand( xPos, yPos, "f", noteLines[1] ) );
             }
 
-            yPos += ( X_START - 10 );
+            yPos += ( DELTA_Y - 10 );
             if ( ( noteLines.Length > 2 ) && ( noteLines[2] != null ) && ( noteLines[2].Length > 0 ) )
             {
                 xPos = Calc_LP2844_CenterOffset( noteLines[2], BASE_FONT, 8, FontStyle.Regular );
                 code.Append( Get_LP2844_ACommand( xPos, yPos, "f", noteLines[2] ) );
             }
 
-            yPos += ( X_START - 10 );
+            yPos += ( DELTA_Y - 10 );
             if ( ( noteLines.Length > 3 ) && ( noteLines[3] != null ) && ( noteLines[3].Length > 0 ) )
             {
                 xPos = Calc_LP2844_CenterOffset( noteLines[3], BASE_FONT, 8, FontStyle.Regular );
                 code.Append( Get_LP2844_ACommand( xPos, yPos, "f", noteLines[3] ) );
             }
 
-            yPos += X_START;
+            yPos += DELTA_Y;
 
             // merits (if not zero)
             if ( ( curMerit != 0 ) || ( totMerit != 0 ) )
@@ -890,7 +890,7 @@ namespace PrilaTro
 
             //
             // add the barcode of the student ID
-            yPos += X_START + 15;
+            yPos += DELTA_Y + 15;
             // Only the width of "B"+ID in 24px Arial is used to centre the barcode, so the result
             // is an estimate of the bar width, not a measured value.
             xPos = Calc_LP2844_CenterOffset( "B" + StudentExtID, BASE_FONT, 24, FontStyle.Regular );
@@ -917,7 +917,7 @@ namespace PrilaTro
             // print one ticket
             code.Append( "P1\n" );
 
-            return DirectPrinter.SendStringToPrinter( "Late Report - Student ID " + StudentExtID.ToString(), PrinterName, code.ToString(), 850 );
+            return DirectPrinter.SendStringToPrinter( "Late Report - Student ID " + StudentExtID, PrinterName, code.ToString(), 850 );
         }
 
         //
@@ -936,7 +936,7 @@ namespace PrilaTro
             // calculate some vars before composing the report
 
             int xPos;
-            const int X_START = 35;
+            const int DELTA_Y = 35;
 
             //
             // Start composing the code from the 1st line
@@ -960,7 +960,7 @@ namespace PrilaTro
             //
             //barcode
             int yPos = 315;
-            yPos += X_START + 10;
+            yPos += DELTA_Y + 10;
             xPos = Calc_LP2844_CenterOffset( "B" + StudentExtID, BASE_FONT, 24, FontStyle.Regular );
             // use narrower bars for longer IDs
             string barWidthHigh = ( StudentExtID.Length > 8 ) ? "2,3" : "2,5";
@@ -1218,9 +1218,9 @@ namespace PrilaTro
             //
             // define static content for printing
             int xPos = 200;
-            const int DELTA_X = 30;
-            const int X_START = 20;
-            int yPos = X_START;
+            const int DELTA_Y = 30;
+            const int Y_START = 20;
+            int yPos = Y_START;
 
             if ( school.Length > 0 )
             {
@@ -1229,7 +1229,7 @@ namespace PrilaTro
                 // does not move when the school name is empty.
                 sbPrinter.Append( Get_PT1000_ATCommand( 56, xPos, yPos, "B", school ) );
             }
-            yPos += ( DELTA_X + 25 );
+            yPos += ( DELTA_Y + 25 );
 
             if ( reason.Length > 0 )
             {
@@ -1251,42 +1251,42 @@ namespace PrilaTro
                 sbPrinter.Append( Get_PT1000_ACommand( "B", xPos, yPos, detentionLines[0] ) );
             }
 
-            yPos += ( DELTA_X - 10 );
+            yPos += ( DELTA_Y - 10 );
             if ( ( detentionLines.Length > 1 ) && ( detentionLines[1] != null ) && ( detentionLines[1].Length > 0 ) )
             {
                 xPos = Calc_PT1000_CenterOffset( detentionLines[1], BASE_FONT, 8, FontStyle.Regular, -20 );
                 sbPrinter.Append( Get_PT1000_ACommand( "B", xPos, yPos, detentionLines[1] ) );
             }
 
-            yPos += DELTA_X;
+            yPos += DELTA_Y;
             if ( ( noteLines.Length > 0 ) && ( noteLines[0] != null ) && ( noteLines[0].Length > 0 ) )
             {
                 xPos = Calc_PT1000_CenterOffset( noteLines[0], BASE_FONT, 8, FontStyle.Regular, -20 );
                 sbPrinter.Append( Get_PT1000_ACommand( "B", xPos, yPos, noteLines[0] ) );
             }
 
-            yPos += ( DELTA_X - 10 );
+            yPos += ( DELTA_Y - 10 );
             if ( ( noteLines.Length > 1 ) && ( noteLines[1] != null ) && ( noteLines[1].Length > 0 ) )
             {
                 xPos = Calc_PT1000_CenterOffset( noteLines[1], BASE_FONT, 8, FontStyle.Regular, -20 );
                 sbPrinter.Append( Get_PT1000_ACommand( "B", xPos, yPos, noteLines[1] ) );
             }
 
-            yPos += ( DELTA_X - 10 );
+            yPos += ( DELTA_Y - 10 );
             if ( ( noteLines.Length > 2 ) && ( noteLines[2] != null ) && ( noteLines[2].Length > 0 ) )
             {
                 xPos = Calc_PT1000_CenterOffset( noteLines[2], BASE_FONT, 8, FontStyle.Regular, -20 );
                 sbPrinter.Append( Get_PT1000_ACommand( "B", xPos, yPos, noteLines[2] ) );
             }
 
-            yPos += ( DELTA_X - 10 );
+            yPos += ( DELTA_Y - 10 );
             if ( ( noteLines.Length > 3 ) && ( noteLines[3] != null ) && ( noteLines[3].Length > 0 ) )
             {
                 xPos = Calc_PT1000_CenterOffset( noteLines[3], BASE_FONT, 8, FontStyle.Regular, -20 );
                 sbPrinter.Append( Get_PT1000_ACommand( "B", xPos, yPos, noteLines[3] ) );
             }
 
-            yPos += DELTA_X;
+            yPos += DELTA_Y;
 
             // merits
             if ( ( curMerit != 0 ) || ( totMerit != 0 ) )
@@ -1306,7 +1306,7 @@ namespace PrilaTro
             // send the report
             sbPrinter.Append( Get_PT1000_ACommand( "~P1" ) );
             
-            return DirectPrinter.SendStringToPrinter( "Pass - Student ID " + StudentExtID.ToString(), PrinterName, sbPrinter.ToString(), 850 );
+            return DirectPrinter.SendStringToPrinter( "Pass - Student ID " + StudentExtID, PrinterName, sbPrinter.ToString(), 850 );
         }
 
         private bool Print_PT1000_TempBadge( string school, string title, string StudentExtID, string LastName, string FirstName, DateTime PrintDate, DateTime ExpiryDate, Image photo )
@@ -1346,16 +1346,16 @@ namespace PrilaTro
             //
             // define static content for printing
             int xPos = 200;
-            const int DELTA_X = 30;
-            const int X_START = 15;
-            int yPos = X_START;
+            const int DELTA_Y = 30;
+            const int Y_START = 15;
+            int yPos = Y_START;
 
             if ( school.Length > 0 )
             {
                 xPos = Calc_PT1000_CenterOffset( school, BASE_FONT, 14, FontStyle.Regular, 0 );
                 sbPrinter.Append( Get_PT1000_ACommand( "E", xPos, yPos, school ) );
             }
-            yPos += ( DELTA_X + 12 );
+            yPos += ( DELTA_Y + 12 );
 
             if ( title.Length > 0 )
             {
@@ -1525,19 +1525,17 @@ namespace PrilaTro
             return cmd;
         }
 
-        private string Get_PT1000_ATDataCommand( int point, int xPos, int yPos, int deltaData, string inText, int varIndex )
+        private string Get_PT1000_ATDataCommand( int fontSize, int xPos, int yPos, int deltaData, string inText, int varIndex )
         {
             int dataXPos = xPos + deltaData;
-            int fontSize = point;
             string cmd = "AT," + xPos.ToString() + "," + yPos.ToString() + "," + fontSize.ToString() + "," + fontSize.ToString() + ",0,0,0,0," + inText + "\r\n";
             cmd += "AT," + dataXPos.ToString() + "," + yPos.ToString() + "," + fontSize.ToString() + "," + fontSize.ToString() + ",0,0,0,0,^V" + varIndex.ToString( "00" ) + "\r\n";
             return cmd;
         }
 
-        private string Get_PT1000_ATBDataCommand( int point, int xPos, int yPos, int deltaData, string inText, int varIndex )
+        private string Get_PT1000_ATBDataCommand( int fontSize, int xPos, int yPos, int deltaData, string inText, int varIndex )
         {
             int dataXPos = xPos + deltaData;
-            int fontSize = point;
             // Same as the AT pair above, but with "B" added to the style field.
             string cmd = "AT," + xPos.ToString() + "," + yPos.ToString() + "," + fontSize.ToString() + "," + fontSize.ToString() + ",0,0B,0,0," + inText + "\r\n";
             cmd += "AT," + dataXPos.ToString() + "," + yPos.ToString() + "," + fontSize.ToString() + "," + fontSize.ToString() + ",0,0B,0,0,^V" + varIndex.ToString( "00" ) + "\r\n";
@@ -1550,9 +1548,8 @@ namespace PrilaTro
             return cmd;
         }
 
-        string Get_PT1000_ATCommand( int point, int xPos, int yPos, string optionalSetting, string inText )
+        string Get_PT1000_ATCommand( int fontSize, int xPos, int yPos, string optionalSetting, string inText )
         {
-            int fontSize = point;
             // optionalSetting is appended to the style field, for example "B" or empty.
             string cmd = "AT," + xPos.ToString() + "," + yPos.ToString() + "," + fontSize.ToString() + "," + fontSize.ToString() + ",0,0" + optionalSetting + ",0,0," + inText + "\r\n";
             return cmd;
