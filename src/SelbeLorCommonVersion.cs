@@ -98,7 +98,7 @@ class SelbeLorCommonVersion
     /// </summary>
     public static System.Version GetMinClientVersion(string clientName)
     {
-        string clientNameUpper = clientName.ToString().ToUpper();
+        string clientNameUpper = clientName.ToUpper();
 
         if (VersionsCompatibilityMap.ContainsKey(clientNameUpper))
         {
@@ -114,7 +114,7 @@ class SelbeLorCommonVersion
     /// </summary>
     public static System.Version GetMinServerVersion(string clientName)
     {
-        string clientNameUpper = clientName.ToString().ToUpper();
+        string clientNameUpper = clientName.ToUpper();
 
         if (VersionsCompatibilityMap.ContainsKey(clientNameUpper))
         {
