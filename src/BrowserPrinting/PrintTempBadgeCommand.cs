@@ -58,8 +58,8 @@ namespace BrowserPrinting
                     // only successful badges can be reprinted.
                     if (isSuccess)
                     {
-                        string decodedParameter = "Temporary ID Badge for Student " + studentID + " on printer: " + PrilaTro.ProcessIcon.TempBadgePrinterName;
-                        PrilaTro.ProcessIcon.AddPrintStatus(decodedParameter, isPrinting,
+                        string recText = "Temporary ID Badge for Student " + studentID + " on printer: " + PrilaTro.ProcessIcon.TempBadgePrinterName;
+                        PrilaTro.ProcessIcon.AddPrintStatus(recText, isPrinting,
                             new PrilaTro.ReprintDataInfo(this, studentID, parameter));
                     }
                 }
