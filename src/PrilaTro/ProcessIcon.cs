@@ -26,7 +26,7 @@ namespace PrilaTro
         public static string TempBadgeUseLP2844Code = string.Empty;
         public static string PortNumber = "60024";
         static NotifyIcon ni;
-        HttpCommandDispatcher mCmdDispatcher = new HttpCommandDispatcher(Properties.Resources.dummy) {};
+        HttpCommandDispatcher mCmdDispatcher = new HttpCommandDispatcher(Properties.Resources.dummy);
         /// <summary>
         /// Shared between HTTP handler threads and the UI, so every change happens under a lock on
         /// this list.

@@ -112,9 +112,7 @@ namespace PrilaTro
         {
 
             MemoryStream ms = new MemoryStream(byteArrayPicture);
-            System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
-
-            System.Drawing.Image FullsizeImage = img;
+            System.Drawing.Image FullsizeImage = System.Drawing.Image.FromStream(ms);
             // The two 180-degree turns cancel out and leave the pixels as they were.
             FullsizeImage.RotateFlip(RotateFlipType.Rotate180FlipNone);
             FullsizeImage.RotateFlip(RotateFlipType.Rotate180FlipNone);
