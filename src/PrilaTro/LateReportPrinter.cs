@@ -608,7 +608,7 @@ namespace PrilaTro
 
             //
             // send to printer
-            string cmd = string.Format( "GW{0},{1},{2},{3},{4}\n", new object[] { rect.X, rect.Y, blockWidth.ToString(), blockHeight.ToString(), Encoding.GetEncoding( 850 ).GetString( img_data ) } );
+            string cmd = string.Format( "GW{0},{1},{2},{3},{4}\n", rect.X, rect.Y, blockWidth, blockHeight, Encoding.GetEncoding( 850 ).GetString( img_data ) );
             return cmd;
         }
 
@@ -1480,7 +1480,7 @@ namespace PrilaTro
 
             //
             // send to printer
-            string cmd = string.Format( "Q{0},{1},{2},{3}\r", new object[] { rect.X, rect.Y, blockWidth, blockHeight } );
+            string cmd = string.Format( "Q{0},{1},{2},{3}\r", rect.X, rect.Y, blockWidth, blockHeight );
             cmd += string.Format( "{0}\r\n", Encoding.GetEncoding(850).GetString( img_data ) );
             return cmd;
         }
